@@ -135,9 +135,9 @@ namespace ShipSortNexus
                 // A non-public method looked up by name. If it is not found, this stays null and
                 // MoveItemToFeet places the item locally without the server call.
                 _placeObjectServerRpc = typeof(PlayerControllerB).GetMethod("PlaceObjectServerRpc", BindingFlags.Instance | BindingFlags.NonPublic);
-                // Every patch is registered under Guid, so Harmony.UnpatchID(Guid) in
+                // Every patch is registered under Guid, so UnpatchAll(Guid) in
                 // RuntimeDestroy removes exactly these patches.
-                Harmony.CreateAndPatchAll(typeof(NexusPlugin).Assembly, Guid);
+                new Harmony(Guid).PatchAll(typeof(NexusPlugin).Assembly);
             }
             catch (Exception e)
             {
@@ -250,7 +250,7 @@ namespace ShipSortNexus
 
             ResetInputBlock();
             // Unpatch errors are ignored so that shutdown still clears Instance.
-            try { Harmony.UnpatchID(Guid); } catch { }
+            try { new Harmony(Guid).UnpatchAll(Guid); } catch { }
             Instance = null;
         }
 
