@@ -263,7 +263,8 @@ namespace ShipSortNexus
                 "    return at(p, n)\n" +
                 "  end\n" +
                 "  if not tool then\n" +
-                "    local p = item.twoHanded and bulkTwo or bulkOne\n" +
+                "    local p = bulkOne\n" +
+                "    if item.twoHanded then p = bulkTwo end\n" +
                 "    if p then return at(p, n) end\n" +
                 "  end\n" +
                 "end\n");

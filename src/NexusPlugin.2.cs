@@ -242,7 +242,7 @@ namespace ShipSortNexus
                 Exit("信号丢失：已强制返回身体");
                 return;
             }
-            if (!_plugin.CanUseShipFeatures)
+            if (!_plugin.CanUseShipFeatures || !_plugin.IsWithinSoulRange(player.transform.position))
             {
                 Exit("已离开飞船范围：灵魂模式强制终止");
                 return;
