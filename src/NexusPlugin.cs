@@ -191,6 +191,10 @@ namespace ShipSortNexus
                     _lastPlayer = null;
                 }
 
+                // With no player the console cannot be used and soul mode has no body to return
+                // to, so both end here rather than stay up with nothing to close them.
+                CloseMenu();
+                Soul.Update();
                 return;
             }
 
