@@ -212,7 +212,7 @@ namespace BepInEx.Bootstrap
     public static class Chainloader
     {
         /// <summary>The one object that carries every plugin, kept across scene loads.</summary>
-        public static GameObject ManagerObject { get; private set; }
+        private static GameObject ManagerObject;
 
         /// <summary>Adds each [BepInPlugin] type of the assemblies, dependencies first; a plugin
         /// whose dependency is not among them is skipped with a log line.</summary>
