@@ -675,6 +675,9 @@ namespace ShipSortNexus
             {
                 Notify("目标点不在飞船范围内。", new Color(1f, 0.45f, 0.5f)); return false;
             }
+            // GetHeldItem can answer with a pocketed item when the hand is empty; the discard below
+            // only puts down what is in the hand, so a pocketed item is placed instead.
+            if (item != player.currentlyHeldObjectServer) { return MoveItemToFeet(item); }
             try
             {
                 player.DiscardHeldObject(true, null, FeetWorld(player), false);
@@ -700,13 +703,13 @@ namespace ShipSortNexus
             {
                 Notify("目标点不在飞船范围内。", new Color(1f, 0.45f, 0.5f)); return false;
             }
-            // An item held by another player is refused. One held by the local player goes through
-            // the discard path instead.
+            // An item held by another player is refused. The one in the local player's hand goes
+            // through the discard path instead; a pocketed one is placed like a loose item.
             if (item.playerHeldBy != null && item.playerHeldBy != player)
             {
                 Notify("该物品正被其他玩家持有。", new Color(1f, 0.68f, 0.32f)); return false;
             }
-            if (item.playerHeldBy == player || item == player.currentlyHeldObjectServer)
+            if (item == player.currentlyHeldObjectServer)
             {
                 return MoveHeldToFeet();
             }

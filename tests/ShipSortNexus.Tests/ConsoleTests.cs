@@ -58,6 +58,14 @@ namespace ShipSortNexus.Tests
             Assert.All(game.Player.ItemSlots, Assert.Null);
             Assert.Contains("已将 手电筒 放到脚下。", game.Screen);
 
+            // A pocketed item with an empty hand still counts as held, and is the one put down.
+            game.Do("give Shovel");
+            game.Player.currentItemSlot = 1;
+            game.Player.currentlyHeldObjectServer = null;
+            game.Click("手持物品 → 脚下");
+            AssertNear(new Vector3(1.28f, 0.035f, -1f), game.Local("Shovel"));
+            Assert.All(game.Player.ItemSlots, Assert.Null);
+
             // Past the toast, a click on the disabled button must neither act nor speak.
             game.Do("wait 280", "player 0 0 0 0");
             game.Click("手持物品 → 脚下");
@@ -104,6 +112,13 @@ namespace ShipSortNexus.Tests
             ClickRow(game, "塑料鱼", "脚下");
             AssertNear(Feet, game.Local("Plastic fish"));
             Assert.Equal("塑料鱼", Rows()[0]);
+
+            // A pocketed item goes to the feet; the one in hand stays there.
+            game.Do("give Shovel");
+            game.Click("全部");
+            ClickRow(game, "手电筒", "脚下");
+            AssertNear(Feet, game.Local("Flashlight"));
+            Assert.Same(game.Item("Shovel"), game.Player.currentlyHeldObjectServer);
 
             ClickRow(game, "Mystery orb", "定位");
             game.Do("wait 2");
