@@ -667,6 +667,9 @@ namespace ShipSortNexus
             {
                 Notify("请先手持一件物品。", new Color(1f, 0.68f, 0.32f)); return false;
             }
+            // GetHeldItem can answer with a pocketed item when the hand is empty; the discard below
+            // only puts down what is in the hand, so a pocketed item is placed instead.
+            if (item != player.currentlyHeldObjectServer) { return MoveItemToFeet(item); }
             if (!CanUseShipFeatures || !IsShipItem(item))
             {
                 Notify("只能整理飞船范围内的物品。", new Color(1f, 0.45f, 0.5f)); return false;
@@ -675,9 +678,6 @@ namespace ShipSortNexus
             {
                 Notify("目标点不在飞船范围内。", new Color(1f, 0.45f, 0.5f)); return false;
             }
-            // GetHeldItem can answer with a pocketed item when the hand is empty; the discard below
-            // only puts down what is in the hand, so a pocketed item is placed instead.
-            if (item != player.currentlyHeldObjectServer) { return MoveItemToFeet(item); }
             try
             {
                 player.DiscardHeldObject(true, null, FeetWorld(player), false);
