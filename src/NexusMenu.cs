@@ -293,9 +293,9 @@ namespace ShipSortNexus
             DrawPageHeader(content, "01 / OVERVIEW", "总览", "ORBITAL OVERVIEW", "轨道状态、物资数量与灵魂链路的实时摘要。");
             float y = content.y + NexusUI.SF(108f);
             bool orbit = _plugin.IsOrbit;
-            bool fleet = _plugin.CanUseShipFeatures;
+            bool shipReady = _plugin.CanUseShipFeatures;
             var areaRect = new Rect(content.x, y, content.width, NexusUI.SF(92f));
-            Color areaAccent = fleet ? (orbit ? NexusUI.Mint : NexusUI.Cyan) : NexusUI.Red;
+            Color areaAccent = shipReady ? (orbit ? NexusUI.Mint : NexusUI.Cyan) : NexusUI.Red;
             if (Event.current.type == EventType.Repaint)
             {
                 NexusUI.Rect(areaRect, new Color(0.02f, 0.075f, 0.085f, 0.92f));
@@ -305,9 +305,9 @@ namespace ShipSortNexus
                 NexusUI.Glow(new Rect(areaRect.x - NexusUI.SF(20f), areaRect.y - NexusUI.SF(16f), NexusUI.SF(120f), areaRect.height + NexusUI.SF(32f)), new Color(areaAccent.r, areaAccent.g, areaAccent.b, 0.10f));
             }
 
-            NexusUI.Label(new Rect(areaRect.x + NexusUI.SF(20f), areaRect.y + NexusUI.SF(12f), NexusUI.SF(420f), NexusUI.SF(18f)), orbit ? "轨道锁定 / ORBITAL LINK" : (fleet ? "地表模式 / SURFACE LINK" : "等待飞船 / NO SHIP"), 10, areaAccent, TextAnchor.MiddleLeft, FontStyle.Bold);
-            NexusUI.Label(new Rect(areaRect.x + NexusUI.SF(20f), areaRect.y + NexusUI.SF(34f), NexusUI.SF(520f), NexusUI.SF(36f)), orbit ? "外太空作业窗口已开启" : (fleet ? "地表模式：仅飞船范围" : "飞船尚未就绪"), 22, NexusUI.TextPrimary, TextAnchor.MiddleLeft, FontStyle.Bold);
-            NexusUI.Label(new Rect(areaRect.x + NexusUI.SF(21f), areaRect.y + NexusUI.SF(68f), NexusUI.SF(600f), NexusUI.SF(16f)), orbit ? "所有坐标均相对 /Environment/HangarShip 本地空间记录。" : (fleet ? "只整理飞船内物品；设施内物品不会被吸取或移动。" : "等待飞船加载完成。"), 9, NexusUI.Muted, TextAnchor.MiddleLeft);
+            NexusUI.Label(new Rect(areaRect.x + NexusUI.SF(20f), areaRect.y + NexusUI.SF(12f), NexusUI.SF(420f), NexusUI.SF(18f)), orbit ? "轨道锁定 / ORBITAL LINK" : (shipReady ? "地表模式 / SURFACE LINK" : "等待飞船 / NO SHIP"), 10, areaAccent, TextAnchor.MiddleLeft, FontStyle.Bold);
+            NexusUI.Label(new Rect(areaRect.x + NexusUI.SF(20f), areaRect.y + NexusUI.SF(34f), NexusUI.SF(520f), NexusUI.SF(36f)), orbit ? "外太空作业窗口已开启" : (shipReady ? "地表模式：仅飞船范围" : "飞船尚未就绪"), 22, NexusUI.TextPrimary, TextAnchor.MiddleLeft, FontStyle.Bold);
+            NexusUI.Label(new Rect(areaRect.x + NexusUI.SF(21f), areaRect.y + NexusUI.SF(68f), NexusUI.SF(600f), NexusUI.SF(16f)), orbit ? "所有坐标均相对 /Environment/HangarShip 本地空间记录。" : (shipReady ? "只整理飞船内物品；设施内物品不会被吸取或移动。" : "等待飞船加载完成。"), 9, NexusUI.Muted, TextAnchor.MiddleLeft);
             NexusUI.Label(new Rect(areaRect.xMax - NexusUI.SF(245f), areaRect.y + NexusUI.SF(12f), NexusUI.SF(220f), NexusUI.SF(16f)), "LAYOUT POINTS", 9, NexusUI.Muted, TextAnchor.MiddleRight);
             NexusUI.Label(new Rect(areaRect.xMax - NexusUI.SF(245f), areaRect.y + NexusUI.SF(26f), NexusUI.SF(220f), NexusUI.SF(48f)), _plugin.Anchors.LayoutPointCount.ToString("000"), 40, areaAccent, TextAnchor.MiddleRight, FontStyle.Bold);
             NexusUI.Label(new Rect(areaRect.xMax - NexusUI.SF(245f), areaRect.y + NexusUI.SF(70f), NexusUI.SF(220f), NexusUI.SF(14f)), "ANCHOR BUFFER / 锚点缓存", 8, NexusUI.CyanDim, TextAnchor.MiddleRight);
@@ -333,13 +333,13 @@ namespace ShipSortNexus
             float actionHeight = NexusUI.SF(52f);
             // DrawActionButton returns false when disabled, so the move is never attempted with
             // nothing held or with ship features unavailable.
-            if (DrawActionButton(new Rect(content.x, actionY, actionWidth, actionHeight), "手持物品 → 脚下", "立即放置当前手持物品", true, _plugin.GetHeldItem() == null || !fleet))
+            if (DrawActionButton(new Rect(content.x, actionY, actionWidth, actionHeight), "手持物品 → 脚下", "立即放置当前手持物品", true, _plugin.GetHeldItem() == null || !shipReady))
                 _plugin.MoveHeldToFeet();
-            if (DrawActionButton(new Rect(content.x + actionWidth + actionGap, actionY, actionWidth, actionHeight), "捕获脚下锚点", "记录物品 + 坐标到布局", false, _plugin.GetHeldItem() == null || !fleet))
+            if (DrawActionButton(new Rect(content.x + actionWidth + actionGap, actionY, actionWidth, actionHeight), "捕获脚下锚点", "记录物品 + 坐标到布局", false, _plugin.GetHeldItem() == null || !shipReady))
                 _plugin.CaptureHeldAtFeet();
-            if (DrawActionButton(new Rect(content.x, actionY + actionHeight + NexusUI.SF(10f), actionWidth, actionHeight), "应用全部锚点", "按捕获布局重排物资", false, !_plugin.Anchors.HasAnyLayout || !fleet))
+            if (DrawActionButton(new Rect(content.x, actionY + actionHeight + NexusUI.SF(10f), actionWidth, actionHeight), "应用全部锚点", "按捕获布局重排物资", false, !_plugin.Anchors.HasAnyLayout || !shipReady))
                 _plugin.ApplyAnchors();
-            if (DrawActionButton(new Rect(content.x + actionWidth + actionGap, actionY + actionHeight + NexusUI.SF(10f), actionWidth, actionHeight), _plugin.SoulActive ? "返回身体" : "进入灵魂模式", "脱离身体 / 相机自由飞行", false, !fleet))
+            if (DrawActionButton(new Rect(content.x + actionWidth + actionGap, actionY + actionHeight + NexusUI.SF(10f), actionWidth, actionHeight), _plugin.SoulActive ? "返回身体" : "进入灵魂模式", "脱离身体 / 相机自由飞行", false, !shipReady))
                 _plugin.Soul.Toggle();
 
             // Starts below the two action rows (2 × height, a 10 gap and 12 more).
@@ -944,13 +944,13 @@ namespace ShipSortNexus
             // Discovered item markers within 35m (optional)
             if (_plugin.ShowItemMarkersConfig.Value)
             {
-                Vector3 cam2 = cam.transform.position;
+                Vector3 cameraPosition = cam.transform.position;
                 for (int i = 0; i < _plugin.Items.Count; i++)
                 {
                     var item = _plugin.Items[i];
                     if (item == null) continue;
                     Vector3 p3 = item.transform.position + Vector3.up * 0.15f;
-                    float dist = Vector3.Distance(cam2, p3);
+                    float dist = Vector3.Distance(cameraPosition, p3);
                     // Items beyond 35 m get no marker; only those under 18 m also get a name label
                     // (see below). The screen margin here is 20 px.
                     if (dist > 35f) continue;

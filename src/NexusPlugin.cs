@@ -726,10 +726,10 @@ namespace ShipSortNexus
                 // arguments. The RPC is skipped when the ship has no NetworkObject or the method
                 // was not found.
                 player.PlaceGrabbableObject(ship, local, false, item);
-                NetworkObject ship_net = ship.GetComponent<NetworkObject>();
-                if (ship_net != null && _placeObjectServerRpc != null)
+                NetworkObject shipNetworkObject = ship.GetComponent<NetworkObject>();
+                if (shipNetworkObject != null && _placeObjectServerRpc != null)
                 {
-                    _placeObjectServerRpc.Invoke(player, new object[] { new NetworkObjectReference(item.NetworkObject), new NetworkObjectReference(ship_net), local, false });
+                    _placeObjectServerRpc.Invoke(player, new object[] { new NetworkObjectReference(item.NetworkObject), new NetworkObjectReference(shipNetworkObject), local, false });
                 }
                 Notify("已将 " + ItemDisplayName(item) + " 移到脚下。", new Color(0.28f, 1f, 0.78f));
                 return true;
