@@ -58,19 +58,11 @@ namespace ShipSortNexus
             }
             // Chinese is the source language; without a table entry, fall back to
             // the text with the Han characters removed.
-            if (Current == UiLanguage.English)
-            {
-                string cleaned = StripChinese(source);
-                // The stripped text is used only if at least two characters remain; otherwise the
-                // original Chinese is shown. For example, "速度 (m/s)" strips to "m/s" (3
-                // characters) and is used, while "左键选中" strips to "" and stays Chinese.
-                if (cleaned.Length >= 2) return cleaned;
-            }
-            else
-            {
-                string cleaned = StripChinese(source);
-                if (cleaned.Length >= 2) return cleaned;
-            }
+            string cleaned = StripChinese(source);
+            // The stripped text is used only if at least two characters remain; otherwise the
+            // original Chinese is shown. For example, "速度 (m/s)" strips to "m/s" (3
+            // characters) and is used, while "左键选中" strips to "" and stays Chinese.
+            if (cleaned.Length >= 2) return cleaned;
             return source;
         }
 
@@ -97,7 +89,7 @@ namespace ShipSortNexus
                 if (!(c >= 0x4E00 && c <= 0x9FFF)) sb.Append(c);
             }
             string result = sb.ToString();
-            result = result.Replace(" / ", " / ").Replace("／", " / ");
+            result = result.Replace("／", " / ");
             while (result.Contains("  ")) result = result.Replace("  ", " ");
             // The first trim exposes separators and brackets at the ends. The last trim removes
             // whitespace that those characters were hiding.

@@ -191,7 +191,7 @@ namespace ShipSortNexus
                 for (int i = 0; i < 3; i++)
                 {
                     float speed = 0.22f;
-                    float offset = (i * 0.31f);
+                    float offset = i * 0.31f;
                     // Each particle crosses the box every 1 / 0.22 ≈ 4.5 s; the 0.31 offsets
                     // stagger them.
                     float t = Mathf.Repeat(_anim * speed + offset, 1f);
@@ -724,7 +724,7 @@ namespace ShipSortNexus
             NexusUI.Label(new Rect(rect.x + NexusUI.SF(16f), rect.y + NexusUI.SF(28f), rect.width - NexusUI.SF(30f), NexusUI.SF(16f)), sub, 9, disabled ? new Color(0.3f, 0.38f, 0.42f) : NexusUI.Muted, TextAnchor.MiddleLeft);
             // A disabled button never creates a GUI.Button, so its click is not consumed and
             // cannot trigger the action.
-            return disabled ? false : GUI.Button(rect, GUIContent.none, GUIStyle.none);
+            return !disabled && GUI.Button(rect, GUIContent.none, GUIStyle.none);
         }
 
         private bool DrawToggle(Rect rect, bool value)
@@ -746,8 +746,8 @@ namespace ShipSortNexus
             // InverseLerp clamps to 0..1, so a config value outside the slider's range just pins
             // the knob at that end.
             float t = Mathf.InverseLerp(min, max, entry.Value);
-            NexusUI.Rect(new Rect(track.x, track.y, track.width, track.height), new Color(0.04f, 0.1f, 0.12f, 0.9f));
-            NexusUI.Frame(new Rect(track.x, track.y, track.width, track.height), new Color(0.15f, 0.4f, 0.46f, 0.8f), 1f);
+            NexusUI.Rect(track, new Color(0.04f, 0.1f, 0.12f, 0.9f));
+            NexusUI.Frame(track, new Color(0.15f, 0.4f, 0.46f, 0.8f), 1f);
             NexusUI.Rect(new Rect(track.x, track.y, track.width * t, track.height), new Color(0.25f, 0.9f, 0.9f, 0.85f));
             var knob = new Rect(track.x + track.width * t - NexusUI.SF(7f), track.y - NexusUI.SF(4f), NexusUI.SF(14f), track.height + NexusUI.SF(8f));
             NexusUI.Glow(new Rect(knob.x - NexusUI.SF(10f), knob.y - NexusUI.SF(10f), knob.width + NexusUI.SF(20f), knob.height + NexusUI.SF(20f)), new Color(0.4f, 1f, 1f, 0.25f));
