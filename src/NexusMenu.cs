@@ -155,7 +155,7 @@ namespace ShipSortNexus
             // Local wall-clock time, reformatted every frame.
             string now = System.DateTime.Now.ToString("HH:mm:ss");
             NexusUI.Label(new Rect(statusX - NexusUI.SF(470f), statusY + NexusUI.SF(28f), NexusUI.SF(300f), NexusUI.SF(18f)), "UPLINK " + now + "  //  " + (_plugin.SoulActive ? "SOUL LINK ACTIVE" : "BODY SIGNAL STABLE"), 10, NexusUI.CyanDim, TextAnchor.MiddleRight);
-            NexusUI.Label(new Rect(statusX - NexusUI.SF(880f), statusY + NexusUI.SF(28f), NexusUI.SF(390f), NexusUI.SF(18f)), (_plugin.IsHost ? "HOST" : "CLIENT") + "  ·  BEPINEX PLUGIN 1.4.3  ·  F8 CONSOLE", 10, NexusUI.Muted, TextAnchor.MiddleRight);
+            NexusUI.Label(new Rect(statusX - NexusUI.SF(880f), statusY + NexusUI.SF(28f), NexusUI.SF(390f), NexusUI.SF(18f)), (_plugin.IsHost ? "HOST" : "CLIENT") + "  ·  BEPINEX PLUGIN " + NexusPlugin.VersionText + "  ·  F8 CONSOLE", 10, NexusUI.Muted, TextAnchor.MiddleRight);
         }
 
         private void DrawLogo(Rect rect)
@@ -236,7 +236,7 @@ namespace ShipSortNexus
             NexusUI.Label(new Rect(x + NexusUI.SF(20f), statusY + NexusUI.SF(24f), width - NexusUI.SF(20f), NexusUI.SF(16f)), "STABLE / 0.02s", 10, NexusUI.TextPrimary, TextAnchor.MiddleLeft);
             if (NexusUI.Button(new Rect(x + NexusUI.SF(6f), statusY + NexusUI.SF(42f), width - NexusUI.SF(12f), NexusUI.SF(22f)), NexusLoc.T("界面语言") + ": " + LanguageLabel(_plugin.LanguageConfig.Value), false, fontSize: 9))
                 _plugin.CycleLanguage();
-            NexusUI.Label(new Rect(x + NexusUI.SF(6f), statusY + NexusUI.SF(68f), width, NexusUI.SF(14f)), "NEXUS v1.4.3 · VEGALAB", 8, NexusUI.Muted, TextAnchor.MiddleLeft);
+            NexusUI.Label(new Rect(x + NexusUI.SF(6f), statusY + NexusUI.SF(68f), width, NexusUI.SF(14f)), "NEXUS v" + NexusPlugin.VersionText + " · VEGALAB", 8, NexusUI.Muted, TextAnchor.MiddleLeft);
         }
 
         private bool DrawNavItem(Rect rect, int index, string title, string sub)

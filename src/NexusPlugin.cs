@@ -16,7 +16,7 @@ using UnityEngine.SceneManagement;
 
 namespace ShipSortNexus
 {
-    [BepInPlugin(Guid, "ShipSort Nexus | Alex Marin (alexmarin2024)", "1.4.3")]
+    [BepInPlugin(Guid, "ShipSort Nexus | Alex Marin (alexmarin2024)", VersionText)]
     [BepInDependency("baer1.ShipSort")]
     public sealed class NexusPlugin : BaseUnityPlugin
     {
