@@ -271,8 +271,10 @@ namespace ShipSortNexus
             return lua.ToString();
         }
 
-        private static string BulkKey(BulkCategory category)
+        internal static string BulkKey(BulkCategory category)
         {
+            // Group keys are built from the category name. Example: OneHandScrap gives
+            // "__BULK_ONEHANDSCRAP__".
             return "__BULK_" + category.ToString().ToUpperInvariant() + "__";
         }
 

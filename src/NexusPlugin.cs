@@ -631,9 +631,7 @@ namespace ShipSortNexus
             // player's feet.
             if (SoulActive && Soul.Camera != null) { world = Soul.CrosshairPoint(); yaw = Mathf.RoundToInt(Soul.Camera.transform.eulerAngles.y); }
             if (!IsInsideShip(world)) { Notify("集中点必须位于飞船范围内。", new Color(1f, 0.45f, 0.5f)); return false; }
-            // Group keys are built from the category name. Example: OneHandScrap gives
-            // "__BULK_ONEHANDSCRAP__".
-            LayoutAnchor g = new LayoutAnchor { Key = "__BULK_" + category.ToString().ToUpperInvariant() + "__", Display = BulkName(category), Type = "GROUP", LocalPosition = ship.InverseTransformPoint(world), Rotation = yaw, CapturedAt = DateTime.UtcNow };
+            LayoutAnchor g = new LayoutAnchor { Key = AnchorStore.BulkKey(category), Display = BulkName(category), Type = "GROUP", LocalPosition = ship.InverseTransformPoint(world), Rotation = yaw, CapturedAt = DateTime.UtcNow };
             Anchors.SetGroup(category, g);
             Notify(BulkName(category) + "已设置: " + Fmt(g.LocalPosition), new Color(0.28f, 1f, 0.78f));
             if (apply) { ApplyAnchors(); }
